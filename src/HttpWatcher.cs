@@ -35,7 +35,7 @@ namespace FileWatcher
 				long startingValue = 0;
 
 				// The HEAD request only finds the total size, so a ranged GET can ask for the last
-				// Limit bytes.
+				// Limit bytes when the file has grown by more than Limit since the offset.
 				if (Limit > 0) {
 					client = (HttpWebRequest) WebRequest.Create(FileLocation);
 					client.Method = "HEAD";
@@ -44,7 +44,7 @@ namespace FileWatcher
 
 					response = client.GetResponse() as HttpWebResponse;
 					contentLengthLimit = response.ContentLength;
-					if (contentLengthLimit > Limit) {
+					if (contentLengthLimit - ContentLength > Limit) {
 						startingValue = contentLengthLimit - Limit;
 					}
 					response.Close();
@@ -57,8 +57,8 @@ namespace FileWatcher
 
 				SetWebRequestProxyCredentials (client); // when needed
 
-				// With a size of 1500 and Limit 100 the range starts at 1400; otherwise it resumes
-				// from the offset already returned.
+				// With an offset of 1000, a size of 1500 and Limit 100 the range starts at 1400;
+				// otherwise it resumes from the offset already returned.
 				if (startingValue > 0)
 					client.AddRange (startingValue, contentLengthLimit);
 				else if (ContentLength > 0)
@@ -74,7 +74,7 @@ namespace FileWatcher
 				if(contentLengthLimit > 0 || lastModified.CompareTo(LastModifiedSince) > 0) {
 					result = response.GetResponseStream ();
 
-					ContentLength += contentLengthLimit;
+					ContentLength = startingValue > 0 ? contentLengthLimit : ContentLength + contentLengthLimit;
 					LastModifiedSince = lastModified;
 					DownloadedContentLength += response.ContentLength;
 				}

@@ -57,7 +57,7 @@ namespace FileWatcher
 		public void Connect (bool useProxy = false)
 		{
 			ProxyTypes proxyType = useProxy?ProxyTypes.Http:ProxyTypes.None;
-			ConnectionInfo connInfo = new PasswordConnectionInfo (Host, Port, Username, SecurityUtils.ToInsecureString(Password), proxyType, ProxyHost, ProxyPort, ProxyUsername, ProxyPassword);
+			ConnectionInfo connInfo = new PasswordConnectionInfo (Host, Port, Username, System.Text.Encoding.UTF8.GetBytes (SecurityUtils.ToInsecureString(Password)), proxyType, ProxyHost, ProxyPort, ProxyUsername, ProxyPassword);
 
 			sshClient = new SshClient (connInfo);
 
