@@ -87,6 +87,7 @@ namespace FileWatcher
 				// Any other HTTP status is rethrown to the caller.
 				if (code != HttpStatusCode.NotModified) // we accept NotModified implicitly
 					throw webEx;
+				errResp.Close ();
 			}
 			catch (Exception) {
 				throw;

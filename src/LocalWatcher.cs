@@ -28,12 +28,15 @@ namespace FileWatcher
 				DateTime lastModified = new FileInfo (FileLocation).LastWriteTime;
 				bool isModified = lastModified != LastModifiedSince;
 				if(isModified) {
-					LastModifiedSince = lastModified;
-
 					// ReadWrite sharing lets the file be opened while another process is still
 					// writing to it.
 					FileShare shareMode = FileShare.ReadWrite;
 					result = new FileStream (FileLocation, FileMode.Open, FileAccess.Read, shareMode);
+					LastModifiedSince = lastModified;
+
+					// A file that shrank was truncated or rotated: it is read again from its start.
+					if (ContentLength > result.Length)
+						ContentLength = 0;
 
 					// With Limit 100, a previous offset of 1000 and a length of 1500, the offset
 					// moves to 1400 so only the last 100 bytes are returned.
