@@ -30,8 +30,7 @@ namespace FileWatcher
 				if(isModified) {
 					// ReadWrite sharing lets the file be opened while another process is still
 					// writing to it.
-					FileShare shareMode = FileShare.ReadWrite;
-					result = new FileStream (FileLocation, FileMode.Open, FileAccess.Read, shareMode);
+					result = new FileStream (FileLocation, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 					LastModifiedSince = lastModified;
 
 					// A file that shrank was truncated or rotated: it is read again from its start.
