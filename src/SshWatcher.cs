@@ -3,7 +3,6 @@ using System.IO;
 using System.Text.RegularExpressions;
 using Renci.SshNet;
 using System.Security;
-using System.Security.Cryptography;
 
 namespace FileWatcher
 {
