@@ -12,7 +12,7 @@ namespace FileWatcher
 		/// Extra entropy mixed into DPAPI; data protected with it can only be unprotected with the
 		/// same bytes by the same user.
 		/// </summary>
-		private static byte[] entropy = System.Text.Encoding.Unicode.GetBytes("RalveRexFileWatcher");
+		private static byte[] entropy = Encoding.Unicode.GetBytes("RalveRexFileWatcher");
 
 
 		/// <summary>
@@ -20,12 +20,11 @@ namespace FileWatcher
 		/// </summary>
 		public static string EncryptString(SecureString input)
 		{
-			string encryptedData = Convert.ToBase64String(
+			return Convert.ToBase64String(
 				ProtectedData.Protect(
 					Encoding.Unicode.GetBytes(ToInsecureString(input)),
 					entropy,
 					DataProtectionScope.CurrentUser));
-			return encryptedData;
 		}
 
 		/// <summary>
